@@ -23,9 +23,10 @@ namespace Symenex.Reports.Print.Tests
         // The text of the PDF that cups-pdf writes for the job, found by its content.
         private static string WaitForPrintout(string marker)
         {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             for (var i = 0; i < 60; i++, Thread.Sleep(500))
             {
-                foreach (var pdf in Directory.GetFiles(Environment.GetEnvironmentVariable("HOME") + "/PDF", "*.pdf"))
+                foreach (var pdf in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.pdf") : new string[0])
                 {
                     var start = new ProcessStartInfo("pdftotext", pdf + " -") { RedirectStandardOutput = true, UseShellExecute = false };
                     var text = Process.Start(start).StandardOutput.ReadToEnd();
@@ -54,6 +55,7 @@ namespace Symenex.Reports.Print.Tests
             var folder = RunMain("", "Lines#Items", "Lines", "<d2p1:string>Widget</d2p1:string>", "Unknown", "<d2p1:string>Lost</d2p1:string>");
 
             Assert.Equal(new[] { Path.Combine(folder, "A4Unknown.xml") }, Directory.GetFiles(folder));
+            Directory.Delete(folder, true);
         }
 
         [Fact]
