@@ -43,7 +43,7 @@ namespace Symenex.Reports
             xslt.Load(xslFile);
             var output = new StringWriter();
             xslt.Transform(document, argList, output);
-            var lines = output.ToString().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            var lines = output.ToString().TrimEnd('\r', '\n').Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             using (var font = new Font(FontFamily.GenericMonospace, 10))
             using (var printDocument = new PrintDocument())
