@@ -31,7 +31,7 @@ namespace Symenex.Reports.Print
             var enviroment = new Dictionary<string, string>();
             foreach (var item in vvars)
             {
-                var entry = item.Split(new[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                var entry = item.Split(new[] { "#" }, StringSplitOptions.None);
                 // A repeated name keeps the last value.
                 enviroment[entry[0]] = entry[1];
             }
@@ -71,7 +71,7 @@ namespace Symenex.Reports.Print
                         string clientResponse = sr.ReadToEnd();
                         // The variable value fills the Header and the file text fills Results, so
                         // the file text must be XML that fits inside the Results element.
-                        Reports.WrapReportData(document, string.Format(WrapperDetails, enviroment[partOfreportName], clientResponse), rptCommons, partOfreportName, Reports.eAssignType.PutAttributeToRoot);
+                        Reports.WrapReportData(document, string.Format(WrapperDetails, System.Security.SecurityElement.Escape(enviroment[partOfreportName]), clientResponse), rptCommons, partOfreportName, Reports.eAssignType.PutAttributeToRoot);
                     }
                     if (File.Exists(partOfReportFile))
                         File.Delete(partOfReportFile);
@@ -96,7 +96,7 @@ namespace Symenex.Reports.Print
                 XsltArgumentList argList = new XsltArgumentList();
                 foreach (var p in xsltParams)
                 {
-                    var tmp = p.Split(new[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                    var tmp = p.Split(new[] { "#" }, StringSplitOptions.None);
                     var key = tmp[0];
                     var value = tmp[1];
                     // Values are lowercased and added with an empty namespace, so the stylesheet

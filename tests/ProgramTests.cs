@@ -40,7 +40,7 @@ namespace Symenex.Reports.Print.Tests
         [Fact]
         public void PrintsAllPartsAndRemovesTheFolder()
         {
-            var folder = RunMain("title#INVOICE {0}", "Lines#Items|Totals#Money", "Lines", "<d2p1:string>Widget</d2p1:string><d2p1:string>Gadget</d2p1:string>", "Totals", "<d2p1:string>Sum</d2p1:string>");
+            var folder = RunMain("title#INVOICE {0}|empty#", "Lines#Items|Totals#Money|Blank#", "Lines", "<d2p1:string>Widget</d2p1:string><d2p1:string>Gadget</d2p1:string>", "Totals", "<d2p1:string>Sum</d2p1:string>");
 
             Assert.False(Directory.Exists(folder));
             var text = WaitForPrintout("invoice " + Path.GetFileName(folder));
