@@ -21,7 +21,7 @@ namespace Symenex.Reports.Print
             string paperFormat = args[1];     //passes by Build                                            2
             string rptCommons  = args[2];     //passes by Build                                            3
             string rptName     = args[3];     //passes by Build                                            4
-            string pritnerName = args[4];     //passes by Build                                            5
+            string printerName = args[4];     //passes by Build                                            5
             string parameters  = args[5];     //passes by Build                                            6
             // Parameters look like "a#1|b#2"; an entry without "#" makes the index throw and stops
             // the program.
@@ -88,7 +88,7 @@ namespace Symenex.Reports.Print
 
             if (xsltParams.Length == 0)
             {
-                Reports.GenerateReport(rptName, rptCommons, pritnerName, document, Reports.ResolveFilePathParameter(xslFile));
+                Reports.GenerateReport(rptName, rptCommons, printerName, document, Reports.ResolveFilePathParameter(xslFile));
                 return;
             }
             else
@@ -103,7 +103,7 @@ namespace Symenex.Reports.Print
                     // must compare against lowercase text.
                     argList.AddParam(key, "", value.ToLower());
                 }
-                Reports.GenerateReport(rptName, rptCommons, pritnerName, document, argList, Reports.ResolveFilePathParameter(xslFile));
+                Reports.GenerateReport(rptName, rptCommons, printerName, document, argList, Reports.ResolveFilePathParameter(xslFile));
             }
         }
     }
