@@ -28,12 +28,12 @@ namespace Symenex.Reports.Print
             string[] xsltParams = parameters.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
             string vars = args[6];  //passess by Build                                                      7
             string[] vvars = vars.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-            var enviroment = new Dictionary<string, string>();
+            var environment = new Dictionary<string, string>();
             foreach (var item in vvars)
             {
                 var entry = item.Split(new[] { "#" }, StringSplitOptions.None);
                 // A repeated name keeps the last value.
-                enviroment[entry[0]] = entry[1];
+                environment[entry[0]] = entry[1];
             }
 
             string folderName = Path.Combine(Path.Combine(Path.GetTempPath(), TmpSubdirectoryName), processName);   //set bu Build Printing Utility
@@ -71,7 +71,7 @@ namespace Symenex.Reports.Print
                         string clientResponse = sr.ReadToEnd();
                         // The variable value fills the Header and the file text fills Results, so
                         // the file text must be XML that fits inside the Results element.
-                        Reports.WrapReportData(document, string.Format(WrapperDetails, System.Security.SecurityElement.Escape(enviroment[partOfreportName]), clientResponse), rptCommons, partOfreportName, Reports.eAssignType.PutAttributeToRoot);
+                        Reports.WrapReportData(document, string.Format(WrapperDetails, System.Security.SecurityElement.Escape(environment[partOfreportName]), clientResponse), rptCommons, partOfreportName, Reports.eAssignType.PutAttributeToRoot);
                     }
                     if (File.Exists(partOfReportFile))
                         File.Delete(partOfReportFile);
