@@ -27,9 +27,9 @@ namespace Symenex.Reports.Print
             // the program.
             string[] xsltParams = parameters.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
             string vars = args[6];  //passess by Build                                                      7
-            string[] vvars = vars.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] varEntries = vars.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
             var environment = new Dictionary<string, string>();
-            foreach (var item in vvars)
+            foreach (var item in varEntries)
             {
                 var entry = item.Split(new[] { "#" }, StringSplitOptions.None);
                 // A repeated name keeps the last value.
@@ -96,9 +96,9 @@ namespace Symenex.Reports.Print
                 XsltArgumentList argList = new XsltArgumentList();
                 foreach (var p in xsltParams)
                 {
-                    var tmp = p.Split(new[] { "#" }, StringSplitOptions.None);
-                    var key = tmp[0];
-                    var value = tmp[1];
+                    var entry = p.Split(new[] { "#" }, StringSplitOptions.None);
+                    var key = entry[0];
+                    var value = entry[1];
                     // Values are lowercased and added with an empty namespace, so the stylesheet
                     // must compare against lowercase text.
                     argList.AddParam(key, "", value.ToLower());
