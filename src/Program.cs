@@ -67,11 +67,11 @@ namespace Symenex.Reports.Print
                        // File names must start with a text as long as paperFormat; the rest is the
                        // part name and must be a key in the variables, or the lookup throws and
                        // the file is skipped.
-                       string partOfreportName = rptReportName.Substring(paperFormat.Length);
+                       string partOfReportName = rptReportName.Substring(paperFormat.Length);
                         string clientResponse = sr.ReadToEnd();
                         // The variable value fills the Header and the file text fills Results, so
                         // the file text must be XML that fits inside the Results element.
-                        Reports.WrapReportData(document, string.Format(WrapperDetails, System.Security.SecurityElement.Escape(environment[partOfreportName]), clientResponse), rptCommons, partOfreportName, Reports.eAssignType.PutAttributeToRoot);
+                        Reports.WrapReportData(document, string.Format(WrapperDetails, System.Security.SecurityElement.Escape(environment[partOfReportName]), clientResponse), rptCommons, partOfReportName, Reports.eAssignType.PutAttributeToRoot);
                     }
                     if (File.Exists(partOfReportFile))
                         File.Delete(partOfReportFile);
